@@ -1,0 +1,8 @@
+namespace SudokuGenerator.Data
+{
+    public enum GuessingMode
+    {
+        Random,
+        NotRandom
+    }
+}

@@ -1,0 +1,7 @@
+namespace SudokuGenerator.Generator
+{
+    internal enum MoveType
+    {
+        Single, HiddenSingle, Spot, Guess, Wrong, Deduce, Result
+    }
+}

@@ -1,0 +1,7 @@
+namespace SudokuGenerator.Logic
+{
+    public enum Difficulty
+    {
+        VeryEasy, Easy, Medium, Hard, Diabolical, Unlimited
+    }
+}

@@ -1,0 +1,7 @@
+namespace SudokuGenerator.Logic
+{
+    internal enum StructureType
+    {
+        SudokuGroups, RoxdokuGroups, Clique
+    }
+}
