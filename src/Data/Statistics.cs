@@ -97,6 +97,10 @@ namespace SudokuGenerator.Data {
         /// </summary>
         public List<Cell> Hints;
         /// <summary>
+        /// Cages of a Killer Sudoku or Mathdoku puzzle
+        /// </summary>
+        public List<Cage> Cages;
+        /// <summary>
         /// Puzzle symmetry type
         /// </summary>
         public Symmetry Symmetry { get; set; }

@@ -15,9 +15,9 @@ namespace SudokuGenerator.Generator
 		const int MAX_MATH_ORDER = 9;
 
 		/// <summary>
-		/// Separate from ControlledRandom, so cage layouts do not follow the recorded seed.
+		/// Drawn from ControlledRandom, so cage layouts follow the recorded seed.
 		/// </summary>
-		private Random rnd = new Random();
+		private Random rnd = ControlledRandom.Random;
 		private int[] mSolution;//index cell, value
 
 		private int mMinSingles;
@@ -120,11 +120,11 @@ namespace SudokuGenerator.Generator
 						nDigits = rnd.Next() % (maxSize - 1) + 2;
 				}
 
-				List<int> oldUnused = mUnusedCells;
-				List<int> oldNeighbours = mNeighbourFlags;
+				List<int> oldUnused = new List<int>(mUnusedCells);
+				List<int> oldNeighbours = new List<int>(mNeighbourFlags);
 
 				cage = MakeOneCage(cell, nDigits);
-				setCageTarget(cage, cageOperator, cageValue);
+				setCageTarget(cage, ref cageOperator, ref cageValue);
 
 				if (!cageIsOK(cage, cageOperator, cageValue))
 				{
@@ -297,7 +297,7 @@ namespace SudokuGenerator.Generator
 			return cage;
 		}
 
-		private void setCageTarget(List<int> cage, CageOperator cageOperator, int cageValue)
+		private void setCageTarget(List<int> cage, ref CageOperator cageOperator, ref int cageValue)
 		{
 			CageOperator CgOp;
 			int CgVal = 0;

@@ -96,6 +96,8 @@ namespace SudokuGenerator.Generator
             this.Symmetry = symmetry;
 
             // Start generating the puzzle based on the type
+            if (type == SudokuType.KillerSudoku || type == SudokuType.Mathdoku)
+                return GenerateMathdokuKillerSudoku();
             GeneratePlainSudoku();
             return true;
         }
@@ -107,10 +109,6 @@ namespace SudokuGenerator.Generator
             int[] failures = new int[boardArea];
             bool gen = false;
 
-            List<int> operators = new List<int>();
-
-            Sudoku x20 = new Sudoku();
-
             while (true)
             {
                 MathdokuGenerator mathdoku = new MathdokuGenerator(boardModel);
@@ -118,12 +116,12 @@ namespace SudokuGenerator.Generator
                 int[] solution = FillBoard();
                 attempts++;
 
-                gen = mathdoku.generateMathdokuTypes(failures, solution, operators, difficultyRequired);
+                gen = mathdoku.generateMathdokuTypes(failures, solution, m_KSudokuMoves, difficultyRequired);
                 if (gen)
                 {
-                    x20.Puzzle = failures;
-                    x20.Solution = solution;
-                    x20.Difficulty = difficultyRequired;
+                    Puzzle = failures;
+                    Solution = solution;
+                    Hints = m_KSudokuMoves.Select(i => new Data.Cell(i, Solution[i])).ToList();
                     return true;
                 }
 
@@ -191,6 +189,7 @@ namespace SudokuGenerator.Generator
                 }
             }
 
+            Hints = m_KSudokuMoves.Select(i => new Data.Cell(i, Solution[i])).ToList();
             return true;
         }
 
@@ -339,7 +338,7 @@ namespace SudokuGenerator.Generator
                 if (to[cell] == 0)
                 {
                     // Remembers where in seq the last clue went, so the second pass continues from
-                    // there.
+                    // there and wraps round to the cells skipped before it.
                     lastIndex = i;
                     puzzle = ChangeClues(puzzle, cell, symmetry, solution);
                     to = ChangeClues(to, cell, symmetry, solution);
@@ -362,13 +361,13 @@ namespace SudokuGenerator.Generator
                 {
                     break;
                 }
-                for (int i2 = lastIndex; i2 < boardArea; i2++)
+                for (int i2 = lastIndex; i2 < lastIndex + boardArea; i2++)
                 {
-                    cell = seq[i2];
+                    cell = seq[i2 % boardArea];
                     if (puzzle[cell] == 0)
                     {
                         puzzle = ChangeClues(puzzle, cell, symmetry, solution);
-                        lastIndex = i2;
+                        lastIndex = i2 % boardArea;
                         break;
                     }
                 }

@@ -57,6 +57,7 @@ namespace SudokuGenerator.Generator
 						int count = 0;
 						foreach (int cell in group.Indices)
 						{
+							if (puzzle[cell] != 0) continue;//filled cell has no candidate
 							List<int> cellPop = allPossibleMoves[cell];
 							if (cellPop.Contains(v)) count++;
 						}

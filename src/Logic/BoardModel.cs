@@ -170,9 +170,7 @@ namespace SudokuGenerator.Logic
 
 		public int GetCellIndex(int x, int y)
 		{
-			if (x == 0 || y == 0) return 0;
-
-			return y * Order + x;
+			return x * Order + y;
 		}
 
 		private void AddGroup(int[] data)
@@ -186,8 +184,7 @@ namespace SudokuGenerator.Logic
 
 		public void AddCage(List<int> cage, CageOperator cageOperator, int cageValue)
 		{
-			Cages.Add(default(Cage));
-			Cage cg = Cages.Last();
+			Cage cg = new Cage();
 			cg.cage = cage;
 			cg.cageOperator = cageOperator;
 			cg.cageValue = cageValue;
@@ -204,6 +201,7 @@ namespace SudokuGenerator.Logic
 				top = CellPosY(i);
 				left = CellPosX(i);
 			}
+			Cages.Add(cg);
 		}
 
 		private int[] cellIndex;

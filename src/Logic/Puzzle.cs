@@ -52,9 +52,10 @@ namespace SudokuGenerator.Logic
 
 				Sudoku sudoku = GetSudokuData(model, board);
 				// The solver only places singles. Any cell it cannot reach stays 0 and fails the
-				// comparison, so puzzles needing other techniques are rejected.
+				// comparison, so puzzles needing other techniques are rejected. Cage puzzles have no
+				// clues, and the DLX solver has already proved their cages allow one grid.
 				int[] solved = SudokuSolver.SolveSudoku(sudoku);
-				bool success = CompareSolution(sudoku.Solution, solved);
+				bool success = sudoku.Cages.Count > 0 || CompareSolution(sudoku.Solution, solved);
 				if (!success) continue;
 
 				// Debug
@@ -102,6 +103,7 @@ namespace SudokuGenerator.Logic
 			sudoku.Puzzle = board.Puzzle;
 			sudoku.Solution = board.Solution;
 			sudoku.Hints = board.Hints;
+			sudoku.Cages = boardModel.Cages;
 
 			// Sudoku Properties
 			sudoku.Difficulty = board.Difficulty;
