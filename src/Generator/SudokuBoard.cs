@@ -135,7 +135,8 @@ namespace SudokuGenerator.Generator
 
         /// <summary>
         /// Tries up to 20 fresh grids. A grid is kept only if its rated difficulty equals the
-        /// requested one and CheckPuzzle accepts it.
+        /// requested one and CheckPuzzle accepts it. Otherwise the last grid stays, with its hints,
+        /// and false is returned.
         /// </summary>
         private bool GeneratePlainSudoku()
         {
@@ -185,12 +186,12 @@ namespace SudokuGenerator.Generator
                 if (attempts >= max_attempts)
                 {
                     Console.WriteLine("Max iterations reached. Try again with different parameters!");
-                    return false;
+                    break;
                 }
             }
 
             Hints = m_KSudokuMoves.Select(i => new Data.Cell(i, Solution[i])).ToList();
-            return true;
+            return gen;
         }
 
         private int[] RemoveValues(int[] solution, Difficulty required, Symmetry symmetry)

@@ -131,10 +131,13 @@ namespace SudokuGenerator.Tests
 			}
 		}
 
-		[Fact]
-		public void HintsFollowTheSolvingOrderOfTheEmptyCells()
+		[Theory]
+		[InlineData(5, Difficulty.Medium)]
+		[InlineData(42, Difficulty.Diabolical)]
+		public void HintsFollowTheSolvingOrderOfTheEmptyCells(int seed, Difficulty difficulty)
 		{
-			Sudoku sudoku = SudokuGeneratorAPI.CreateSudokuFromSeed(5, SudokuType.Plain, 9, Difficulty.Medium, Symmetry.None);
+			// Diabolical runs out of tries, and the last puzzle made still carries its hints.
+			Sudoku sudoku = SudokuGeneratorAPI.CreateSudokuFromSeed(seed, SudokuType.Plain, 9, difficulty, Symmetry.None);
 
 			Assert.Equal(Enumerable.Range(0, 81).Where(i => sudoku.Puzzle[i] == 0), sudoku.Hints.Select(h => h.Index).OrderBy(i => i));
 			Assert.All(sudoku.Hints, h => Assert.Equal(sudoku.Solution[h.Index], h.Value));
