@@ -941,9 +941,9 @@ namespace SudokuGenerator.Generator
 
 
         /// <summary>
-        /// Clears the placed cell's candidates and drops its value from the required list of every
-        /// group containing it. Each required list holds a digit at most once, since it comes from
-        /// Except, so one Remove is enough.
+        /// Clears the placed cell's candidates and drops its value from the required list and from
+        /// the candidates of every cell of each group containing it. Each list holds a digit at most
+        /// once, since it comes from Except, so one Remove is enough.
         /// </summary>
         private void UpdateValueRequirements(int[] boardValues, Data.Cell cell)
         {
@@ -960,6 +960,7 @@ namespace SudokuGenerator.Generator
                 if (k.Contains(cell.Index))
                 {
                     indexes.Remove(boardValues[cell.Index]);
+                    foreach (int j in k) validCellValues[j].Remove(boardValues[cell.Index]);
                 }                
                 requiredGroupValues[i] = new List<int>(indexes);
             }
