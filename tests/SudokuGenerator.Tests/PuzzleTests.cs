@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 // ControlledRandom and SudokuSolver keep static state.
@@ -28,15 +29,18 @@ namespace SudokuGenerator.Tests
 			}
 		}
 
-		[Theory]
+		[Theory(Timeout = 20000)]
 		[InlineData(SudokuType.Plain, 9, Difficulty.Easy)]
 		[InlineData(SudokuType.Diagonal, 9, Difficulty.Medium)]
 		[InlineData(SudokuType.Plain, 4, Difficulty.Medium)]
 		[InlineData(SudokuType.Plain, 6, Difficulty.VeryEasy)]
 		[InlineData(SudokuType.Plain, 12, Difficulty.Medium)]
-		public void GeneratedSolutionIsValidAndCluesAgree(SudokuType type, int size, Difficulty difficulty)
+		[InlineData(SudokuType.Diagonal, 12, Difficulty.Easy, 24)]
+		public async Task GeneratedSolutionIsValidAndCluesAgree(SudokuType type, int size, Difficulty difficulty, int seed = 42)
 		{
-			Sudoku sudoku = SudokuGeneratorAPI.CreateSudokuFromSeed(42, type, size, difficulty, Symmetry.None);
+			// Seed 24 fills its grid in about a second only while a placed value leaves the
+			// candidates of its groups' cells.
+			Sudoku sudoku = await Task.Run(() => SudokuGeneratorAPI.CreateSudokuFromSeed(seed, type, size, difficulty, Symmetry.None));
 
 			Assert.Equal(size * size, sudoku.Solution.Length);
 			Assert.Equal(type == SudokuType.Diagonal ? 3 * size + 2 : 3 * size, sudoku.Groups.Count);
